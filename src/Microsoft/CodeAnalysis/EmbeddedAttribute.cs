@@ -1,0 +1,8 @@
+namespace Microsoft.CodeAnalysis
+{
+    /// <summary>
+    /// Compiler-recognized marker type, declared locally so it is available when targeting
+    /// frameworks that lack it.
+    /// </summary>
+    internal sealed class EmbeddedAttribute : Attribute;
+}
