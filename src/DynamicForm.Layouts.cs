@@ -57,19 +57,19 @@ internal sealed class StepperLayoutComponent : GroupLayoutComponentBase
                     }
 
                     NestedFormRenderer.RenderContext ctx = new(
-                        SharedConfiguration: SharedConfiguration,
-                        ShowSubmitButton: ShowSubmitButton,
-                        SubmitButtonText: SubmitButtonText,
-                        SubmitButtonClass: SubmitButtonClass,
-                        SubmittingText: SubmittingText,
-                        IsSubmitting: IsSubmitting,
-                        HeadingTypo: HeadingTypo,
-                        Level: step.Level,
-                        CreateOnValidSubmit: CreateOnValidSubmitAttribute,
-                        RegisterReference: RegisterComponentReference,
-                        ConfigurationProvider: SharedConfiguration as IFormConfigurationProvider,
-                        Logger: Logger,
-                        RootWrapperClass: "mb-8");
+                        sharedConfiguration: SharedConfiguration,
+                        showSubmitButton: ShowSubmitButton,
+                        submitButtonText: SubmitButtonText,
+                        submitButtonClass: SubmitButtonClass,
+                        submittingText: SubmittingText,
+                        isSubmitting: IsSubmitting,
+                        baseHeadingTypo: HeadingTypo,
+                        baseLevel: step.Level,
+                        createOnValidSubmitAttribute: CreateOnValidSubmitAttribute,
+                        registerComponentReference: RegisterComponentReference,
+                        injectedConfigurationProvider: SharedConfiguration as IFormConfigurationProvider,
+                        logger: Logger,
+                        formContainerClass: "mb-8");
                     // The depth starts at 0 for each step, while Level carries the section's
                     // position in the form tree.
                     NestedFormRenderer.RenderSubtree(innerBuilder, step, ctx, 0);
@@ -133,19 +133,19 @@ internal sealed class TabsLayoutComponent : GroupLayoutComponentBase
                     }
 
                     NestedFormRenderer.RenderContext ctx = new(
-                        SharedConfiguration: SharedConfiguration,
-                        ShowSubmitButton: ShowSubmitButton,
-                        SubmitButtonText: SubmitButtonText,
-                        SubmitButtonClass: SubmitButtonClass,
-                        SubmittingText: SubmittingText,
-                        IsSubmitting: IsSubmitting,
-                        HeadingTypo: HeadingTypo,
-                        Level: section.Level,
-                        CreateOnValidSubmit: CreateOnValidSubmitAttribute,
-                        RegisterReference: RegisterComponentReference,
-                        ConfigurationProvider: SharedConfiguration as IFormConfigurationProvider,
-                        Logger: Logger,
-                        RootWrapperClass: "mb-8");
+                        sharedConfiguration: SharedConfiguration,
+                        showSubmitButton: ShowSubmitButton,
+                        submitButtonText: SubmitButtonText,
+                        submitButtonClass: SubmitButtonClass,
+                        submittingText: SubmittingText,
+                        isSubmitting: IsSubmitting,
+                        baseHeadingTypo: HeadingTypo,
+                        baseLevel: section.Level,
+                        createOnValidSubmitAttribute: CreateOnValidSubmitAttribute,
+                        registerComponentReference: RegisterComponentReference,
+                        injectedConfigurationProvider: SharedConfiguration as IFormConfigurationProvider,
+                        logger: Logger,
+                        formContainerClass: "mb-8");
                     // The depth restarts at 0 per panel, and Level comes from the section itself.
                     NestedFormRenderer.RenderSubtree(innerBuilder, section, ctx, 0);
                 };

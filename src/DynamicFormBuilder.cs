@@ -325,6 +325,7 @@ namespace Jalnovik.Blazor.DynamicForm
 			{
 				fc.WithLabel(field.Label ?? field.Name);
 				fc.WithInputType("textarea");
+				fc.WithAttribute("rows", rows);
 				if (!string.IsNullOrWhiteSpace(field.Prompt))
 				{
 					fc.WithPlaceholder(field.Prompt);
@@ -484,7 +485,7 @@ namespace Jalnovik.Blazor.DynamicForm
 		{
 			var (underlying, _) = UnwrapNullable(propertyType);
 
-			// Supports string or enum properties for now.
+			// Supports string or enum properties.
 			var isString = underlying == typeof(string);
 			var isEnum = underlying.IsEnum;
 
@@ -535,12 +536,24 @@ namespace Jalnovik.Blazor.DynamicForm
 				}
 			}
 
-			// Enum property path.
-			logger?.LogWarning(
-				"Enum select mapping is not yet implemented. Falling back to generic field. Model={Model}, FieldName={FieldName}, PropertyType={PropertyType}",
-				typeof(TModel).Name, field.Name, propertyType.FullName);
+			// Enum property path: rendered by EnumSelectFieldRenderer, one option per schema option
+			// (value = enum member name).
+			var param = Expression.Parameter(typeof(TModel), "x");
+			var enumExpression = Expression.Lambda<Func<TModel, object>>(Expression.Convert(Expression.Property(param, field.Name), typeof(object)), param);
+			var renderer = (ICustomFieldRenderer)Activator.CreateInstance(typeof(EnumSelectFieldRenderer<>).MakeGenericType(propertyType))!;
+			var enumOptions = normalized.Select(o => new SelectOption<string>(o.Key, o.Value)).ToList();
 
-			return AddGenericField(builder, field.Name, propertyType, field, logger);
+			return builder.AddField(enumExpression, fc =>
+			{
+				fc.WithLabel(field.Label ?? field.Name);
+				fc.WithCustomRenderer(renderer);
+				fc.WithAttribute("EnumOptions", enumOptions);
+
+				if (field.Required)
+				{
+					fc.Required();
+				}
+			});
 		}
 
 		private static FormBuilder<TModel> AddGenericField<TModel>(

@@ -1,4 +1,3 @@
-using Jalnovik.ComponentModel.Blazor.Record;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json;
 using System.Text.Json.Serialization;

@@ -16,14 +16,14 @@ public partial class FormCraftTabComponent<TModel> : ComponentBase where TModel 
     protected bool IsSubmitted { get; set; }
     private int activePanelIndex;
     /// <summary>
-    /// Any index at or past Tabs.Count, and any index when there are no tabs, reads and stores as
-    /// 0.
+    /// Any index past Tabs.Count (the "Review &amp; Submit" panel), and any index when there are no
+    /// tabs, reads and stores as 0.
     /// </summary>
     protected int SafePanelIndex
     {
         get
         {
-            if (Tabs == null || Tabs.Count == 0 || activePanelIndex >= Tabs.Count)
+            if (Tabs == null || Tabs.Count == 0 || activePanelIndex > Tabs.Count)
             {
                 return 0;
             }
@@ -37,7 +37,7 @@ public partial class FormCraftTabComponent<TModel> : ComponentBase where TModel 
             }
             else
             {
-                activePanelIndex = value >= Tabs.Count ? 0 : value;
+                activePanelIndex = value > Tabs.Count ? 0 : value;
             }
         }
     }
@@ -53,7 +53,7 @@ public partial class FormCraftTabComponent<TModel> : ComponentBase where TModel 
         {
             activePanelIndex = 0;
         }
-        else if (activePanelIndex >= Tabs.Count)
+        else if (activePanelIndex > Tabs.Count)
         {
             activePanelIndex = 0;
         }
@@ -66,7 +66,7 @@ public partial class FormCraftTabComponent<TModel> : ComponentBase where TModel 
         {
             activePanelIndex = 0;
         }
-        else if (activePanelIndex >= Tabs.Count)
+        else if (activePanelIndex > Tabs.Count)
         {
             activePanelIndex = 0;
         }

@@ -77,16 +77,16 @@ namespace Jalnovik.Blazor.DynamicForm
 		/// Renders one MudTreeViewItem per node and recurses into Children. Each level uses its own
 		/// builder, so sequence numbers start again at 0 at every depth.
 		/// </summary>
-		internal static void RenderNavTree(RenderTreeBuilder rb, IEnumerable<NodeInfo> list)
+		internal static void RenderNavTree(RenderTreeBuilder rb, IEnumerable<FormNode> list)
 		{
 			if (list is null) return;
 
 			int i = 0;
-			foreach (NodeInfo n in list)
+			foreach (FormNode n in list)
 			{
 				rb.OpenComponent<MudTreeViewItem<string>>(i++);
 				rb.AddAttribute(i++, nameof(MudTreeViewItem<string>.Text), n.Title);
-				rb.AddAttribute(i++, nameof(MudTreeViewItem<string>.Value), n.Key);
+				rb.AddAttribute(i++, nameof(MudTreeViewItem<string>.Value), n.NodeKey);
 				// Every item is opened on each render, so the whole tree stays expanded.
 				rb.AddAttribute(i++, nameof(MudTreeViewItem<string>.Expanded), true);
 				// A null Children list and an empty one are treated alike, and both produce a leaf
@@ -111,7 +111,7 @@ namespace Jalnovik.Blazor.DynamicForm
 		private int ActiveIndex =>
 			Nodes == null
 				? -1
-				: Nodes.Select((n, i) => (n, i)).FirstOrDefault(p => string.Equals(p.n.Key, SelectedNodeKey, StringComparison.OrdinalIgnoreCase)).i;
+				: Nodes.Select((n, i) => (n, i)).FirstOrDefault(p => string.Equals(p.n.NodeKey, SelectedNodeKey, StringComparison.OrdinalIgnoreCase)).i;
 
 		/// <summary>
 		/// Turns the stepper's index back into a node key and reports it to the host. An index
@@ -120,9 +120,9 @@ namespace Jalnovik.Blazor.DynamicForm
 		private async Task OnIndexChangedAsync(int index)
 		{
 			if (index < 0) return;
-			NodeInfo node = Nodes.ElementAtOrDefault(index);
+			FormNode node = Nodes.ElementAtOrDefault(index);
 			if (node != null)
-				await SelectedNodeKeyChanged.InvokeAsync(node.Key).ConfigureAwait(false);
+				await SelectedNodeKeyChanged.InvokeAsync(node.NodeKey).ConfigureAwait(false);
 		}
 
 		protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -140,7 +140,7 @@ namespace Jalnovik.Blazor.DynamicForm
 				int b = 0;
 				// Nodes is assumed non-null here, unlike in ActiveIndex; a null list throws while
 				// rendering.
-				foreach (NodeInfo node in Nodes!)
+				foreach (FormNode node in Nodes!)
 				{
 					childBuilder.OpenComponent<MudStep>(b++);
 					childBuilder.AddAttribute(b++, nameof(MudStep.Title), node.Title);
@@ -165,7 +165,7 @@ namespace Jalnovik.Blazor.DynamicForm
 		private int ActiveIndex =>
 			Nodes == null
 				? -1
-				: Nodes.Select((n, i) => (n, i)).FirstOrDefault(p => string.Equals(p.n.Key, SelectedNodeKey, StringComparison.OrdinalIgnoreCase)).i;
+				: Nodes.Select((n, i) => (n, i)).FirstOrDefault(p => string.Equals(p.n.NodeKey, SelectedNodeKey, StringComparison.OrdinalIgnoreCase)).i;
 
 		/// <summary>
 		/// Turns the tab index back into a node key and reports it to the host. An index below zero
@@ -174,9 +174,9 @@ namespace Jalnovik.Blazor.DynamicForm
 		private async Task OnIndexChangedAsync(int index)
 		{
 			if (index < 0) return;
-			NodeInfo node = Nodes.ElementAtOrDefault(index);
+			FormNode node = Nodes.ElementAtOrDefault(index);
 			if (node != null)
-				await SelectedNodeKeyChanged.InvokeAsync(node.Key).ConfigureAwait(false);
+				await SelectedNodeKeyChanged.InvokeAsync(node.NodeKey).ConfigureAwait(false);
 		}
 
 		protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -193,7 +193,7 @@ namespace Jalnovik.Blazor.DynamicForm
 				int b = 0;
 				// Nodes is assumed non-null here, unlike in ActiveIndex; a null list throws while
 				// rendering.
-				foreach (NodeInfo node in Nodes!)
+				foreach (FormNode node in Nodes!)
 				{
 					childBuilder.OpenComponent<MudTabPanel>(b++);
 					childBuilder.AddAttribute(b++, nameof(MudTabPanel.Text), node.Title);

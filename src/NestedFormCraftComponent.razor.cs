@@ -252,18 +252,18 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 			var provider = this.ConfigurationProvider ?? this.InjectedConfigurationProvider ?? defaultProvider;
 
 			var sharedCtx = new NestedFormRenderer.RenderContext(
-				provider: provider ?? null,
-				showSubmit: this.ShowSubmitButton,
-				submitText: this.SubmitButtonText,
-				submitClass: this.SubmitButtonClass,
+				sharedConfiguration: provider ?? null,
+				showSubmitButton: this.ShowSubmitButton,
+				submitButtonText: this.SubmitButtonText,
+				submitButtonClass: this.SubmitButtonClass,
 				submittingText: this.SubmittingText,
 				isSubmitting: false,
-				headingTypo: this.HeadingTypo,
+				baseHeadingTypo: this.HeadingTypo,
 				baseLevel: 0,
 				createOnValidSubmitAttribute: (t, n) => this.CreateTypedOnValidSubmit(t, n),
 				registerComponentReference: (n, inst) => this.RegisterNodeComponentRef(n, inst),
-				InjectedConfigurationProvider: this.InjectedConfigurationProvider,
-				loggerForNode: null,
+				injectedConfigurationProvider: this.InjectedConfigurationProvider,
+				logger: null,
 				"mb-8");
 
 			// First render any flattened root-field groups. These are children of RootFieldsNode
@@ -273,7 +273,7 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 				// Root-field groups render at the level of RootFieldsNode so their headings start
 				// at the top heading size.
 				var ctxForRoot = sharedCtx with { baseLevel = this.rootNode.RootFieldsNode.Level };
-				NestedFormRenderer.RenderSubtree(builder, this.rootNode.RootFieldsNode, ctxForRoot, depth: 0);
+				NestedFormRenderer.RenderSubtree(builder, this.rootNode.RootFieldsNode, ctxForRoot, visibleDepth: 0);
 			}
 
 			// Then render the regular top-level groups as before.
@@ -287,7 +287,7 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 					// When root fields exist, every top-level section shares their base level so
 					// all sections use the same heading scale.
 					var ctx = sharedCtx with { baseLevel = this.rootNode.RootFieldsNode != null ? this.rootNode.RootFieldsNode.Level : node.Level };
-					NestedFormRenderer.RenderSubtree(builder, node, ctx, depth: 0);
+					NestedFormRenderer.RenderSubtree(builder, node, ctx, visibleDepth: 0);
 				}
 			}
 
@@ -315,18 +315,18 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
         // Fallback: delegate-based renderer
 		var prov = this.ConfigurationProvider ?? this.InjectedConfigurationProvider ?? defaultProvider;
 		var ctxFallback = new NestedFormRenderer.RenderContext(
-			provider: prov ?? null,
-			showSubmit: this.ShowSubmitButton,
-			submitText: this.SubmitButtonText,
-			submitClass: this.SubmitButtonClass,
+			sharedConfiguration: prov ?? null,
+			showSubmitButton: this.ShowSubmitButton,
+			submitButtonText: this.SubmitButtonText,
+			submitButtonClass: this.SubmitButtonClass,
 			submittingText: this.SubmittingText,
 			isSubmitting: false,
-			headingTypo: this.HeadingTypo,
+			baseHeadingTypo: this.HeadingTypo,
 			baseLevel: 0,
 			createOnValidSubmitAttribute: (t, n) => this.CreateTypedOnValidSubmit(t, n),
 			registerComponentReference: (n, inst) => this.RegisterNodeComponentRef(n, inst),
-			InjectedConfigurationProvider: this.InjectedConfigurationProvider,
-            loggerForNode: null,
+			injectedConfigurationProvider: this.InjectedConfigurationProvider,
+            logger: null,
 			"mb-8");
 
         NestedFormRenderer.RenderNoneLayout(builder, this.rootNode, ctxFallback);
@@ -459,37 +459,37 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 			effectiveSelectedNodeKey);
 
 		builder.OpenComponent(seq++, componentType);
-		builder.AddAttribute(seq++, nameof(NestedFormTreeNode.RootNode), this.rootNode);
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.RootNode), this.rootNode);
 		// Only the parameter provider or the default is passed here; the injected provider is not
 		// considered for SharedConfiguration.
-		builder.AddAttribute(seq++, nameof(NestedFormTreeNode.SharedConfiguration), this.ConfigurationProvider ?? defaultProvider);
-		builder.AddAttribute(seq++, nameof(NestedFormTreeNode.ShowSubmitButton), this.ShowSubmitButton);
-		builder.AddAttribute(seq++, nameof(NestedFormTreeNode.SubmitButtonText), this.SubmitButtonText);
-		builder.AddAttribute(seq++, nameof(NestedFormTreeNode.SubmitButtonClass), this.SubmitButtonClass);
-		builder.AddAttribute(seq++, nameof(NestedFormTreeNode.SubmittingText), this.SubmittingText);
-		builder.AddAttribute(seq++, nameof(NestedFormTreeNode.IsSubmitting), false);
-		builder.AddAttribute(seq++, nameof(NestedFormTreeNode.CreateOnValidSubmitAttribute), (System.Func<System.Type, FormNode, object>)((t, node) => this.CreateTypedOnValidSubmit(t, node)));
-		builder.AddAttribute(seq++, nameof(NestedFormTreeNode.RegisterComponentReference), (System.Action<FormNode, object>)((node, inst) => RegisterNodeComponentRef(node, inst)));
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.SharedConfiguration), this.ConfigurationProvider ?? defaultProvider);
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.ShowSubmitButton), this.ShowSubmitButton);
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.SubmitButtonText), this.SubmitButtonText);
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.SubmitButtonClass), this.SubmitButtonClass);
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.SubmittingText), this.SubmittingText);
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.IsSubmitting), false);
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.CreateOnValidSubmitAttribute), (System.Func<System.Type, FormNode, object>)((t, node) => this.CreateTypedOnValidSubmit(t, node)));
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.RegisterComponentReference), (System.Action<FormNode, object>)((node, inst) => RegisterNodeComponentRef(node, inst)));
 		builder.AddAttribute(
 			seq++,
 			nameof(GroupLayoutComponentBase.SelectedNodeKey),
 		effectiveSelectedNodeKey);
 		builder.AddAttribute<string>(seq++, nameof(GroupLayoutComponentBase.SelectedNodeKeyChanged), EventCallback.Factory.Create<string>(this, this.HandleSelectedNodeKeyChangedAsync));
-		builder.AddAttribute(seq++, nameof(NestedFormTreeNode.HeadingTypo), this.HeadingTypo);
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.HeadingTypo), this.HeadingTypo);
 		var provider = this.ConfigurationProvider ?? this.InjectedConfigurationProvider ?? this.defaultProvider;
 		var ctx = new NestedFormRenderer.RenderContext(
-			provider: provider ?? null,
-			showSubmit: this.ShowSubmitButton,
-			submitText: this.SubmitButtonText,
-			submitClass: this.SubmitButtonClass,
+			sharedConfiguration: provider ?? null,
+			showSubmitButton: this.ShowSubmitButton,
+			submitButtonText: this.SubmitButtonText,
+			submitButtonClass: this.SubmitButtonClass,
 			submittingText: this.SubmittingText,
 			isSubmitting: false,
-			headingTypo: this.HeadingTypo,
+			baseHeadingTypo: this.HeadingTypo,
 			baseLevel: 0,
 			createOnValidSubmitAttribute: (t, n) => this.CreateTypedOnValidSubmit(t, n),
 			registerComponentReference: (n, inst) => this.RegisterNodeComponentRef(n, inst),
-			InjectedConfigurationProvider: this.InjectedConfigurationProvider,
-			loggerForNode: this.Logger,
+			injectedConfigurationProvider: this.InjectedConfigurationProvider,
+			logger: this.Logger,
 			"mb-8");
 
 		RenderFragment<FormNode> frag = (FormNode currentNode) => builder2 =>
@@ -509,7 +509,7 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 			catch
 			{
 			}
-			NestedFormRenderer.RenderSubtree(builder2, currentNode, ctx, depth: 0);
+			NestedFormRenderer.RenderSubtree(builder2, currentNode, ctx, visibleDepth: 0);
 		};
 		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.NodeContent), (RenderFragment<FormNode>)frag);
 		builder.CloseComponent();

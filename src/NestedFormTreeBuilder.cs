@@ -29,7 +29,7 @@ internal sealed class NestedFormTreeBuilder
 
         var path = "Root";
         var title = string.IsNullOrWhiteSpace(rootTitle) ? modelType.Name : rootTitle!;
-        var root = new FormNode(path, title, model, order: 0, typeOrder: int.MaxValue)
+        var root = new FormNode(path, title, model, level: 0, order: int.MaxValue)
         {
             IsRoot = true
         };
@@ -56,7 +56,7 @@ internal sealed class NestedFormTreeBuilder
         {
             // Root fields get their own "General" section so they render alongside the nested
             // sections rather than on the root itself.
-            rootFieldsNode = new FormNode(path + ".Fields", "General", model, order: 1, typeOrder: int.MaxValue)
+            rootFieldsNode = new FormNode(path + ".Fields", "General", model, level: 1, order: int.MaxValue)
             {
                 HasFields = true,
                 IsRenderable = true
@@ -293,7 +293,7 @@ internal sealed class NestedFormTreeBuilder
         return false;
     }
 
-    private static bool IsDisplayablePrimitive(Type t)
+    internal static bool IsDisplayablePrimitive(Type t)
     {
         if (t == typeof(string))
         {

@@ -19,18 +19,18 @@ internal sealed class NoneLayoutComponent : GroupLayoutComponentBase
         // Submit and component-reference callbacks are not passed here, unlike the sidebar content
         // path.
         var ctx = new NestedFormRenderer.RenderContext(
-            SharedConfiguration: SharedConfiguration,
-            ShowSubmitButton: ShowSubmitButton,
-            SubmitButtonText: SubmitButtonText,
-            SubmitButtonClass: SubmitButtonClass,
-            SubmittingText: SubmittingText,
-            IsSubmitting: IsSubmitting,
-            HeadingTypo: HeadingTypo,
-            Level: 0,
-            CreateOnValidSubmitAttribute: null,
-            RegisterComponentReference: null,
-            FormConfigurationProvider: null,
-            LoggerInstance: null,
+            sharedConfiguration: SharedConfiguration,
+            showSubmitButton: ShowSubmitButton,
+            submitButtonText: SubmitButtonText,
+            submitButtonClass: SubmitButtonClass,
+            submittingText: SubmittingText,
+            isSubmitting: IsSubmitting,
+            baseHeadingTypo: HeadingTypo,
+            baseLevel: 0,
+            createOnValidSubmitAttribute: null,
+            registerComponentReference: null,
+            injectedConfigurationProvider: null,
+            logger: null,
             "mb-8");
 
         // RootNode is proven non-null by the check above.

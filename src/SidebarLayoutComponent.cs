@@ -125,9 +125,11 @@ internal sealed class SidebarLayoutComponent : GroupLayoutComponentBase
                                 };
 
                                 var options = new DialogOptions { MaxWidth = MaxWidth.False, FullWidth = true, FullScreen = true, CloseButton = true, CloseOnEscapeKey = true };
+                                // Both awaits resume on the renderer's dispatcher: the selection below
+                                // re-renders components, which is refused from any other thread.
                                 IDialogReference? dialogRef = await DialogService.ShowAsync(typeof(TreeDialog), "", parameters, options)
-                                    .ConfigureAwait(false);
-                                DialogResult result = await dialogRef.Result.ConfigureAwait(false);
+                                    .ConfigureAwait(true);
+                                DialogResult result = await dialogRef.Result.ConfigureAwait(true);
 
                                 // Only a non-cancelled result carrying a string key changes the
                                 // selection.
@@ -224,18 +226,18 @@ internal sealed class SidebarLayoutComponent : GroupLayoutComponentBase
 
                     // Create wrapped ctx/context exactly like the nested path
                     var ctx = new NestedFormRenderer.RenderContext(
-                        SharedConfiguration: SharedConfiguration,
-                        ShowSubmitButton: ShowSubmitButton,
-                        SubmitButtonText: SubmitButtonText,
-                        SubmitButtonClass: SubmitButtonClass,
-                        SubmittingText: SubmittingText,
-                        IsSubmitting: IsSubmitting,
-                        HeadingTypo: HeadingTypo,
-                        Level: selected!.Level,
-                        CreateOnValidSubmitAttribute: CreateOnValidSubmitAttribute,
-                        RegisterComponentReference: RegisterComponentReference,
-                        FormConfigurationProvider: SharedConfiguration as IFormConfigurationProvider,
-                        LoggerInstance: Logger,
+                        sharedConfiguration: SharedConfiguration,
+                        showSubmitButton: ShowSubmitButton,
+                        submitButtonText: SubmitButtonText,
+                        submitButtonClass: SubmitButtonClass,
+                        submittingText: SubmittingText,
+                        isSubmitting: IsSubmitting,
+                        baseHeadingTypo: HeadingTypo,
+                        baseLevel: selected!.Level,
+                        createOnValidSubmitAttribute: CreateOnValidSubmitAttribute,
+                        registerComponentReference: RegisterComponentReference,
+                        injectedConfigurationProvider: SharedConfiguration as IFormConfigurationProvider,
+                        logger: Logger,
                         "mb-8");
 
                     // The EditContext is built from the clone's model, which is the same model

@@ -7,7 +7,7 @@ namespace Microsoft.CodeAnalysis
 	/// </summary>
 	[global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
 	[global::System.AttributeUsage(global::System.AttributeTargets.Class | global::System.AttributeTargets.Struct | global::System.AttributeTargets.Enum | global::System.AttributeTargets.Constructor | global::System.AttributeTargets.Method | global::System.AttributeTargets.Property | global::System.AttributeTargets.Field | global::System.AttributeTargets.Event | global::System.AttributeTargets.Interface | global::System.AttributeTargets.Delegate)]
-	internal sealed class EmbeddedAttribute : global::System.Attribute
+	internal sealed partial class EmbeddedAttribute : global::System.Attribute
 	{
 	}
 }

@@ -4,5 +4,5 @@ namespace Microsoft.CodeAnalysis
     /// Compiler-recognized marker type, declared locally so it is available when targeting
     /// frameworks that lack it.
     /// </summary>
-    internal sealed class EmbeddedAttribute : Attribute;
+    internal sealed partial class EmbeddedAttribute : Attribute;
 }
