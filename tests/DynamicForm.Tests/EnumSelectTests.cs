@@ -1,0 +1,28 @@
+using Bunit;
+using Jalnovik.Blazor.DynamicForm;
+using Microsoft.AspNetCore.Components;
+
+namespace DynamicForm.Tests;
+
+public class EnumSelectTests : TestHost
+{
+    [Fact]
+    public void SchemaSelect_OnAnEnumProperty_SetsThePickedMember()
+    {
+        BuilderTests.Order? submitted = null;
+        var schema = DynamicFormUtils.FromJson("""
+            { "fields": [ { "name": "Contact", "label": "Contact", "type": "select",
+              "options": [ { "value": "phone", "label": "By phone" }, { "value": "post", "label": "By post" } ] } ] }
+            """);
+        var cut = RenderHosted(Component<DynamicFormSchemaComponent<BuilderTests.Order>>(
+            ("Schema", schema), ("OnValidSubmit", EventCallback.Factory.Create<BuilderTests.Order>(this, m => submitted = m))));
+
+        cut.Find("div.mud-input-control.mud-select").MouseDown();
+        Assert.Equal(["By phone", "By post"], cut.FindAll("div.mud-list-item").Select(e => e.TextContent.Trim()));
+        Click(cut, "div.mud-list-item", "By post");
+        cut.Find("form").Submit();
+
+        // The option value "post" names the member in another case.
+        Assert.Equal(Contact.Post, submitted!.Contact);
+    }
+}
