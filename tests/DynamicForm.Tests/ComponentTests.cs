@@ -1,0 +1,159 @@
+using Bunit;
+using FormCraft;
+using Jalnovik.Blazor.DynamicForm;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+
+namespace DynamicForm.Tests;
+
+public class ComponentTests : TestHost
+{
+    private readonly Person person = new();
+    private Person? submitted;
+
+    private IFormConfiguration<Person> Configuration => Services.GetRequiredService<IFormConfigurationProvider>().GetConfiguration<Person>()!;
+
+    private EventCallback<Person> OnValidSubmit => EventCallback.Factory.Create<Person>(this, m => submitted = m);
+
+    private static List<string> Texts(IRenderedComponent<IComponent> cut, string selector) => [.. cut.FindAll(selector).Select(e => e.TextContent.Trim())];
+
+    private IRenderedComponent<IComponent> RenderNested(GroupLayout layout, string? selectedNodeKey = null) => RenderHosted(Component<NestedFormCraftComponent<Person>>(
+        ("Model", person), ("Layout", layout), ("ShowSubmitButton", true), ("SelectedNodeKey", selectedNodeKey), ("OnValidSubmit", OnValidSubmit)));
+
+    [Fact]
+    public void TabComponent_SubmitsOnceEveryTabIsValid()
+    {
+        var submittedTabs = false;
+        var tabs = new[] { "Personal", "Preferences" }
+            .Select(group => new FormCraftTabComponent<Person>.FormCraftTabConfig { Title = group, Config = Configuration.FilterByGroup(group) })
+            .ToList();
+        var cut = RenderHosted(Component<FormCraftTabComponent<Person>>(
+            ("Model", person), ("Tabs", tabs), ("OnSubmit", EventCallback.Factory.Create(this, () => submittedTabs = true))));
+        Assert.Equal(["Personal", "Preferences", "Review & Submit"], Texts(cut, ".mud-tab"));
+
+        Click(cut, ".mud-tab", "Preferences");
+        Click(cut, ".mud-tab", "Review & Submit");
+        Assert.Contains("Please complete all required fields in previous tabs.", cut.Markup);
+
+        Click(cut, ".mud-tab", "Personal");
+        Fill(cut, "Full name", "Ada");
+        cut.FindAll(".mud-tab").Last().Click();
+        Click(cut, "button", "Submit");
+
+        Assert.True(submittedTabs);
+        Assert.Contains("Form submitted successfully!", cut.Markup);
+        Assert.Equal("Ada", person.Name);
+    }
+
+    [Fact]
+    public void ContinuousComponent_ShowsSectionTreeBesideTheWholeForm()
+    {
+        var cut = RenderHosted(Component<ContinuousFormCraftComponent<Person>>(("Model", person), ("Configuration", Configuration), ("OnValidSubmit", OnValidSubmit)));
+        Assert.Equal(["General", "Address", "Company"], Texts(cut, ".mud-treeview-item-content"));
+
+        cut.Find("form").Submit();
+        Assert.Equal(["Full name is required."], Messages(cut));
+        Assert.Null(submitted);
+
+        Fill(cut, "Full name", "Ada");
+        cut.Find("form").Submit();
+        Assert.Same(person, submitted);
+    }
+
+    [Fact]
+    public void ContinuousComponent2_ShowsThePickedSection()
+    {
+        var cut = RenderHosted(Component<ContinuousFormCraftComponent2<Person>>(("Model", person), ("Configuration", Configuration)));
+        Assert.Equal(["General", "Address", "Company"], Texts(cut, ".mud-treeview-item-content"));
+        Assert.NotNull(Input(cut, "Full name"));
+
+        Click(cut, ".mud-treeview-item-content", "Address");
+
+        Assert.Equal("Address", cut.Find("h3").TextContent);
+        Assert.Equal("Where letters go", cut.Find("h3 + p").TextContent);
+        Assert.NotNull(Input(cut, "Street"));
+        Assert.Throws<InvalidOperationException>(() => Input(cut, "Full name"));
+    }
+
+    [Fact]
+    public void NestedForm_Plain_SubmitsASectionWithTheRootModel()
+    {
+        var cut = RenderNested(GroupLayout.None);
+        Assert.Equal(["General", "Address", "Company"], Texts(cut, ".form-node-title"));
+        Assert.Equal(3, cut.FindAll("form").Count);
+
+        cut.FindAll("form")[1].Submit();
+        Assert.Equal(["Street is required."], Messages(cut));
+        Assert.Null(submitted);
+
+        Fill(cut, "Street", "Elm 2");
+        cut.FindAll("form")[1].Submit();
+        Assert.Same(person, submitted);
+    }
+
+    [Fact]
+    public void NestedForm_Tabs_OneTabPerSection()
+    {
+        var cut = RenderNested(GroupLayout.Tabs);
+        Assert.Equal(["General", "Address", "Company"], Texts(cut, ".mud-tab"));
+        Assert.Equal(["General"], Texts(cut, ".form-node-title"));
+
+        Click(cut, ".mud-tab", "Company");
+        Assert.Equal(["Company"], Texts(cut, ".form-node-title"));
+    }
+
+    [Fact]
+    public void NestedForm_Stepper_OneStepPerSection()
+    {
+        var cut = RenderNested(GroupLayout.Stepper);
+        Assert.Equal(["General", "Address", "Company"], Texts(cut, ".mud-step-label-content"));
+        Assert.Equal(["General"], Texts(cut, ".form-node-title"));
+    }
+
+    [Fact]
+    public void NestedForm_Sidebar_PicksASectionInTheDialogAtPhoneWidth()
+    {
+        // Without a browser the viewport reads as phone width: the section button replaces the tree.
+        var cut = RenderNested(GroupLayout.Sidebar);
+        Assert.Equal(["General"], Texts(cut, ".form-node-title"));
+
+        Click(cut, "button", "General");
+        Click(cut, ".mud-list-item", "Company");
+
+        Assert.Equal(["Company"], Texts(cut, ".form-node-title"));
+        Fill(cut, "Company name", "Acme");
+        cut.Find("form").Submit();
+        Assert.Equal("Acme", submitted!.Company.CompanyName);
+    }
+
+    [Fact]
+    public void NestedForm_SelectsAKnownKeyAndIgnoresAnUnknownOne()
+    {
+        var cut = RenderNested(GroupLayout.Tabs, "Root.Nowhere");
+        Assert.Equal(["General"], Texts(cut, ".form-node-title"));
+
+        cut.FindComponent<NestedFormCraftComponent<Person>>().Render(p => p.Add(c => c.SelectedNodeKey, "Root.Company"));
+        Assert.Equal(["Company"], Texts(cut, ".form-node-title"));
+    }
+
+    [Theory]
+    [InlineData(typeof(TreeDialog))]
+    [InlineData(typeof(InternalTreeDialog))]
+    public async Task Dialog_ListsTopNodesAndClosesWithThePickedKey(Type dialogType)
+    {
+        string? picked = null;
+        var root = new NestedFormTreeBuilder().Build(new TreeBuilderTests.Root(), typeof(TreeBuilderTests.Root), 3);
+        var cut = RenderHosted(_ => { });
+        var parameters = new DialogParameters { { "Nodes", root.TopLevelSections }, { "OnSelected", EventCallback.Factory.Create<string>(this, key => picked = key) } };
+        var dialog = await cut.InvokeAsync(() => Services.GetRequiredService<IDialogService>().ShowAsync(dialogType, string.Empty, parameters, new DialogOptions()));
+
+        // Level 2 sections under Zeta are not listed.
+        Assert.Equal(["General", "Zeta", "Alpha"], Texts(cut, ".mud-list-item"));
+        Click(cut, ".mud-list-item", "Alpha");
+
+        Assert.Equal("Root.Address", picked);
+        Assert.Equal("Root.Address", (await dialog.Result)!.Data);
+        Assert.Empty(cut.FindAll(".mud-list-item"));
+    }
+}
