@@ -346,7 +346,7 @@ namespace Jalnovik.Blazor.DynamicForm
 			ILogger? logger)
 			where TModel : class, new()
 		{
-			var (underlying, _) = UnwrapNullable(propertyType);
+			var (underlying, isNullable) = UnwrapNullable(propertyType);
 
 			if (!IsNumericType(underlying))
 			{
@@ -362,18 +362,21 @@ namespace Jalnovik.Blazor.DynamicForm
 			// We reuse a single implementation and just change the CLR type.
 			FormBuilder<TModel> AddTypedNumericField<TNumber>() where TNumber : struct
 			{
-				// The expression's value type is TNumber, chosen by the type checks that follow.
-				var expression = CreateExpression<TNumber, TModel>(propertyName);
+				// The expression's value type is the property's own type: TNumber, or TNumber? for a
+				// nullable property.
+				return isNullable
+					? builder.AddField(CreateExpression<TNumber?, TModel>(propertyName), Configure)
+					: builder.AddField(CreateExpression<TNumber, TModel>(propertyName), Configure);
+			}
 
-				return builder.AddField(expression, fc =>
+			void Configure<TValue>(FieldBuilder<TModel, TValue> fc)
+			{
+				fc.WithLabel(label);
+				fc.WithInputType("number");
+				if (field.Required)
 				{
-					fc.WithLabel(label);
-					fc.WithInputType("number");
-					if (field.Required)
-					{
-						fc.Required();
-					}
-				});
+					fc.Required();
+				}
 			}
 
 			// Handle common numeric types.

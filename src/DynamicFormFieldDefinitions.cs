@@ -15,7 +15,7 @@ public sealed class DynamicFormField
     /// <summary>
     /// Gets or sets the label displayed to the user.
     /// </summary>
-    public string Label { get; set; } = string.Empty;
+    public string? Label { get; set; }
 
     /// <summary>
     /// Gets or sets an optional description displayed to the user.

@@ -118,7 +118,7 @@ public partial class FormCraftTabComponent<TModel> : ComponentBase where TModel 
     /// Returns SVG path markup for a check mark when every tab validates, and null otherwise so no
     /// badge is shown.
     /// </summary>
-    protected object GetValidationBadge()
+    protected string GetValidationBadge()
     {
         return IsFormComplete() ? "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M9 16.17L4.83 12l-1.42 1.41L9 19 21 7l-1.41-1.41z\"/>" : null;
     }

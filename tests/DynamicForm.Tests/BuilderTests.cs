@@ -14,6 +14,7 @@ public class BuilderTests
         public string Colour { get; set; } = string.Empty;
         public Contact Contact { get; set; }
         public int Total { get; set; }
+        public int? Guests { get; set; }
     }
 
     private static DynamicFormSchema Schema(string fields, string groups = "[]")
@@ -26,14 +27,15 @@ public class BuilderTests
     public void Build_BindsOneFieldPerSchemaField()
     {
         var config = Build(Schema("""
-            [ { "name": "Email", "type": "email", "required": true }, { "name": "notes", "type": "textarea", "textAreaLines": 5 },
+            [ { "name": "Email", "type": "email", "required": true }, { "name": "notes", "label": "Remarks", "type": "textarea", "textAreaLines": 5 },
               { "name": "Count", "type": "number" }, { "name": "Agree", "type": "checkbox" },
               { "name": "Colour", "type": "select", "options": [ { "value": "r", "label": "Red" } ] },
-              { "name": "Contact", "type": "select", "options": [ { "value": "post", "label": "By post" } ] } ]
+              { "name": "Contact", "type": "select", "options": [ { "value": "post", "label": "By post" } ] }, { "name": "Guests", "type": "number" } ]
             """));
 
-        Assert.Equal(["Email", "Notes", "Count", "Agree", "Colour", "Contact"], config.Fields.Select(f => f.FieldName));
-        Assert.Equal(["email", "textarea", "number", "checkbox", null, null], config.Fields.Select(f => f.InputType));
+        Assert.Equal(["Email", "Notes", "Count", "Agree", "Colour", "Contact", "Guests"], config.Fields.Select(f => f.FieldName));
+        Assert.Equal(["Email", "Remarks", "Count", "Agree", "Colour", "Contact", "Guests"], config.Fields.Select(f => f.Label));
+        Assert.Equal(["email", "textarea", "number", "checkbox", null, null, "number"], config.Fields.Select(f => f.InputType));
         Assert.True(config.Fields[0].IsRequired);
         Assert.Equal(5, config.Fields[1].AdditionalAttributes["rows"]);
         Assert.Equal([new SelectOption<string>("r", "Red")], config.Fields[4].Options!);

@@ -35,10 +35,14 @@ public class ComponentTests : TestHost
         Click(cut, ".mud-tab", "Preferences");
         Click(cut, ".mud-tab", "Review & Submit");
         Assert.Contains("Please complete all required fields in previous tabs.", cut.Markup);
+        Assert.Empty(cut.FindAll(".mud-tab .mud-badge"));
 
         Click(cut, ".mud-tab", "Personal");
         Fill(cut, "Full name", "Ada");
         cut.FindAll(".mud-tab").Last().Click();
+        // Once every tab is complete, the Review tab carries a check-mark badge, not its SVG as text.
+        Assert.Equal("Review & Submit", Texts(cut, ".mud-tab").Last());
+        Assert.Single(cut.FindAll(".mud-tab .mud-badge svg"));
         Click(cut, "button", "Submit");
 
         Assert.True(submittedTabs);
