@@ -11,6 +11,7 @@ public class ComponentTests : TestHost
 {
     private readonly Person person = new();
     private Person? submitted;
+    private string? pickedOnDispatcher;
 
     private IFormConfiguration<Person> Configuration => Services.GetRequiredService<IFormConfigurationProvider>().GetConfiguration<Person>()!;
 
@@ -19,10 +20,12 @@ public class ComponentTests : TestHost
     private static List<string> Texts(IRenderedComponent<IComponent> cut, string selector) => [.. cut.FindAll(selector).Select(e => e.TextContent.Trim())];
 
     private IRenderedComponent<IComponent> RenderNested(GroupLayout layout, string? selectedNodeKey = null) => RenderHosted(Component<NestedFormCraftComponent<Person>>(
-        ("Model", person), ("Layout", layout), ("ShowSubmitButton", true), ("SelectedNodeKey", selectedNodeKey), ("OnValidSubmit", OnValidSubmit)));
+        ("Model", person), ("Layout", layout), ("ShowSubmitButton", true), ("SelectedNodeKey", selectedNodeKey), ("OnValidSubmit", OnValidSubmit),
+        // A host re-renders when it hears of a pick, which only the renderer's dispatcher allows.
+        ("SelectedNodeKeyChanged", EventCallback.Factory.Create<string>(this, key => pickedOnDispatcher = Renderer.Dispatcher.CheckAccess() ? key : null))));
 
     [Fact]
-    public void TabComponent_SubmitsOnceEveryTabIsValid()
+    public async Task TabComponent_SubmitsOnceEveryTabIsValid()
     {
         var submittedTabs = false;
         var tabs = new[] { "Personal", "Preferences" }
@@ -32,18 +35,18 @@ public class ComponentTests : TestHost
             ("Model", person), ("Tabs", tabs), ("OnSubmit", EventCallback.Factory.Create(this, () => submittedTabs = true))));
         Assert.Equal(["Personal", "Preferences", "Review & Submit"], Texts(cut, ".mud-tab"));
 
-        Click(cut, ".mud-tab", "Preferences");
-        Click(cut, ".mud-tab", "Review & Submit");
+        await Click(cut, ".mud-tab", "Preferences");
+        await Click(cut, ".mud-tab", "Review & Submit");
         Assert.Contains("Please complete all required fields in previous tabs.", cut.Markup);
         Assert.Empty(cut.FindAll(".mud-tab .mud-badge"));
 
-        Click(cut, ".mud-tab", "Personal");
-        Fill(cut, "Full name", "Ada");
-        cut.FindAll(".mud-tab").Last().Click();
+        await Click(cut, ".mud-tab", "Personal");
+        await Fill(cut, "Full name", "Ada");
+        await cut.FindAll(".mud-tab").Last().ClickAsync(new());
         // Once every tab is complete, the Review tab carries a check-mark badge, not its SVG as text.
         Assert.Equal("Review & Submit", Texts(cut, ".mud-tab").Last());
         Assert.Single(cut.FindAll(".mud-tab .mud-badge svg"));
-        Click(cut, "button", "Submit");
+        await Click(cut, "button", "Submit");
 
         Assert.True(submittedTabs);
         Assert.Contains("Form submitted successfully!", cut.Markup);
@@ -51,28 +54,28 @@ public class ComponentTests : TestHost
     }
 
     [Fact]
-    public void ContinuousComponent_ShowsSectionTreeBesideTheWholeForm()
+    public async Task ContinuousComponent_ShowsSectionTreeBesideTheWholeForm()
     {
         var cut = RenderHosted(Component<ContinuousFormCraftComponent<Person>>(("Model", person), ("Configuration", Configuration), ("OnValidSubmit", OnValidSubmit)));
         Assert.Equal(["General", "Address", "Company"], Texts(cut, ".mud-treeview-item-content"));
 
-        cut.Find("form").Submit();
+        await cut.Find("form").SubmitAsync();
         Assert.Equal(["Full name is required."], Messages(cut));
         Assert.Null(submitted);
 
-        Fill(cut, "Full name", "Ada");
-        cut.Find("form").Submit();
+        await Fill(cut, "Full name", "Ada");
+        await cut.Find("form").SubmitAsync();
         Assert.Same(person, submitted);
     }
 
     [Fact]
-    public void ContinuousComponent2_ShowsThePickedSection()
+    public async Task ContinuousComponent2_ShowsThePickedSection()
     {
         var cut = RenderHosted(Component<ContinuousFormCraftComponent2<Person>>(("Model", person), ("Configuration", Configuration)));
         Assert.Equal(["General", "Address", "Company"], Texts(cut, ".mud-treeview-item-content"));
         Assert.NotNull(Input(cut, "Full name"));
 
-        Click(cut, ".mud-treeview-item-content", "Address");
+        await Click(cut, ".mud-treeview-item-content", "Address");
 
         Assert.Equal("Address", cut.Find("h3").TextContent);
         Assert.Equal("Where letters go", cut.Find("h3 + p").TextContent);
@@ -81,29 +84,29 @@ public class ComponentTests : TestHost
     }
 
     [Fact]
-    public void NestedForm_Plain_SubmitsASectionWithTheRootModel()
+    public async Task NestedForm_Plain_SubmitsASectionWithTheRootModel()
     {
         var cut = RenderNested(GroupLayout.None);
         Assert.Equal(["General", "Address", "Company"], Texts(cut, ".form-node-title"));
         Assert.Equal(3, cut.FindAll("form").Count);
 
-        cut.FindAll("form")[1].Submit();
+        await cut.FindAll("form")[1].SubmitAsync();
         Assert.Equal(["Street is required."], Messages(cut));
         Assert.Null(submitted);
 
-        Fill(cut, "Street", "Elm 2");
-        cut.FindAll("form")[1].Submit();
+        await Fill(cut, "Street", "Elm 2");
+        await cut.FindAll("form")[1].SubmitAsync();
         Assert.Same(person, submitted);
     }
 
     [Fact]
-    public void NestedForm_Tabs_OneTabPerSection()
+    public async Task NestedForm_Tabs_OneTabPerSection()
     {
         var cut = RenderNested(GroupLayout.Tabs);
         Assert.Equal(["General", "Address", "Company"], Texts(cut, ".mud-tab"));
         Assert.Equal(["General"], Texts(cut, ".form-node-title"));
 
-        Click(cut, ".mud-tab", "Company");
+        await Click(cut, ".mud-tab", "Company");
         Assert.Equal(["Company"], Texts(cut, ".form-node-title"));
     }
 
@@ -116,18 +119,22 @@ public class ComponentTests : TestHost
     }
 
     [Fact]
-    public void NestedForm_Sidebar_PicksASectionInTheDialogAtPhoneWidth()
+    public async Task NestedForm_Sidebar_PicksASectionInTheDialogAtPhoneWidth()
     {
         // Without a browser the viewport reads as phone width: the section button replaces the tree.
         var cut = RenderNested(GroupLayout.Sidebar);
         Assert.Equal(["General"], Texts(cut, ".form-node-title"));
 
-        Click(cut, "button", "General");
-        Click(cut, ".mud-list-item", "Company");
+        // The section button's handler awaits the dialog's result, so only the dialog's list is waited for.
+        _ = Click(cut, "button", "General");
+        cut.WaitForElement(".mud-list-item");
+        await Click(cut, ".mud-list-item", "Company");
 
-        Assert.Equal(["Company"], Texts(cut, ".form-node-title"));
-        Fill(cut, "Company name", "Acme");
-        cut.Find("form").Submit();
+        // The picked key reaches the layout after the dialog has closed.
+        cut.WaitForAssertion(() => Assert.Equal(["Company"], Texts(cut, ".form-node-title")));
+        Assert.Equal("Root.Company", pickedOnDispatcher);
+        await Fill(cut, "Company name", "Acme");
+        await cut.Find("form").SubmitAsync();
         Assert.Equal("Acme", submitted!.Company.CompanyName);
     }
 
@@ -154,10 +161,10 @@ public class ComponentTests : TestHost
 
         // Level 2 sections under Zeta are not listed.
         Assert.Equal(["General", "Zeta", "Alpha"], Texts(cut, ".mud-list-item"));
-        Click(cut, ".mud-list-item", "Alpha");
+        await Click(cut, ".mud-list-item", "Alpha");
 
         Assert.Equal("Root.Address", picked);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".mud-list-item")));
         Assert.Equal("Root.Address", (await dialog.Result)!.Data);
-        Assert.Empty(cut.FindAll(".mud-list-item"));
     }
 }

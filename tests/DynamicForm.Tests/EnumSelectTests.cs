@@ -7,7 +7,7 @@ namespace DynamicForm.Tests;
 public class EnumSelectTests : TestHost
 {
     [Fact]
-    public void SchemaSelect_OnAnEnumProperty_SetsThePickedMember()
+    public async Task SchemaSelect_OnAnEnumProperty_SetsThePickedMember()
     {
         BuilderTests.Order? submitted = null;
         var schema = DynamicFormUtils.FromJson("""
@@ -17,10 +17,10 @@ public class EnumSelectTests : TestHost
         var cut = RenderHosted(Component<DynamicFormSchemaComponent<BuilderTests.Order>>(
             ("Schema", schema), ("OnValidSubmit", EventCallback.Factory.Create<BuilderTests.Order>(this, m => submitted = m))));
 
-        cut.Find("div.mud-input-control.mud-select").MouseDown();
+        await cut.Find("div.mud-input-control.mud-select").MouseDownAsync(new());
         Assert.Equal(["By phone", "By post"], cut.FindAll("div.mud-list-item").Select(e => e.TextContent.Trim()));
-        Click(cut, "div.mud-list-item", "By post");
-        cut.Find("form").Submit();
+        await Click(cut, "div.mud-list-item", "By post");
+        await cut.Find("form").SubmitAsync();
 
         // The option value "post" names the member in another case.
         Assert.Equal(Contact.Post, submitted!.Contact);

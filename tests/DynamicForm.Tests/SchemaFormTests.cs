@@ -18,12 +18,12 @@ public class SchemaFormTests : TestHost
         """;
 
     [Fact]
-    public void SchemaComponent_SubmitsOnlyAFilledForm() => FillAndSubmit<DynamicFormSchemaComponent<GeneratedJsonFormModel>>();
+    public Task SchemaComponent_SubmitsOnlyAFilledForm() => FillAndSubmit<DynamicFormSchemaComponent<GeneratedJsonFormModel>>();
 
     [Fact]
-    public void PlaceHolderComponent_SubmitsOnlyAFilledForm() => FillAndSubmit<DynamicFormPlaceHolderComponent<GeneratedJsonFormModel>>();
+    public Task PlaceHolderComponent_SubmitsOnlyAFilledForm() => FillAndSubmit<DynamicFormPlaceHolderComponent<GeneratedJsonFormModel>>();
 
-    private void FillAndSubmit<TComponent>() where TComponent : IComponent
+    private async Task FillAndSubmit<TComponent>() where TComponent : IComponent
     {
         GeneratedJsonFormModel? submitted = null;
         var cut = RenderHosted(Component<TComponent>(
@@ -35,18 +35,18 @@ public class SchemaFormTests : TestHost
         Assert.Equal("max-width:100%;width:50%;", cut.Find("form").ParentElement!.GetAttribute("style"));
         Assert.Equal("4", cut.Find("textarea").GetAttribute("rows"));
 
-        cut.Find("form").Submit();
+        await cut.Find("form").SubmitAsync();
         Assert.Null(submitted);
         Assert.Equal(["First name is required.", "Accept terms is required."], Messages(cut));
         // FormSettings replaces the schema's own settings: a summary, and no required indicator.
         Assert.Contains("First name is required.", cut.Find(".validation-summary").TextContent);
         Assert.NotNull(Input(cut, "First name"));
 
-        Fill(cut, "First name", "Ada");
-        Fill(cut, "Age", "36");
-        Check(cut, "Accept terms");
-        Fill(cut, "Bio", "Writes programs");
-        cut.Find("form").Submit();
+        await Fill(cut, "First name", "Ada");
+        await Fill(cut, "Age", "36");
+        await Check(cut, "Accept terms");
+        await Fill(cut, "Bio", "Writes programs");
+        await cut.Find("form").SubmitAsync();
 
         Assert.NotNull(submitted);
         Assert.Equal(("Ada", 36, true, "Writes programs"), (submitted.FirstName, submitted.Age, submitted.AcceptTerms, submitted.Bio));

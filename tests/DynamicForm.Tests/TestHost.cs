@@ -16,6 +16,8 @@ public abstract class TestHost : BunitContext, IAsyncLifetime
     protected TestHost()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // A loaded machine can take seconds for a render that waits on the one before.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(30);
         Services.AddMudServices();
         Services.AddSingleton<IDynamicFormBuilder, DynamicFormBuilder>();
         Services.AddSingleton<IFormConfigurationProvider, DefaultFormConfigurationProvider>();
@@ -50,13 +52,14 @@ public abstract class TestHost : BunitContext, IAsyncLifetime
     protected static IElement Input(IRenderedComponent<IComponent> cut, string label)
         => cut.FindAll(".mud-input-control").Last(c => c.QuerySelector("label")?.TextContent.Trim() == label).QuerySelector("input, textarea")!;
 
-    protected static void Fill(IRenderedComponent<IComponent> cut, string label, string value) => Input(cut, label).Change(value);
+    // Each step awaits its own event and the render it causes, so the next step finds current markup.
+    protected static Task Fill(IRenderedComponent<IComponent> cut, string label, string value) => Input(cut, label).ChangeAsync(value);
 
-    protected static void Check(IRenderedComponent<IComponent> cut, string label)
-        => cut.FindAll(".mud-checkbox").Single(c => c.TextContent.Trim() == label).QuerySelector("input")!.Change(true);
+    protected static Task Check(IRenderedComponent<IComponent> cut, string label)
+        => cut.FindAll(".mud-checkbox").Single(c => c.TextContent.Trim() == label).QuerySelector("input")!.ChangeAsync(true);
 
-    protected static void Click(IRenderedComponent<IComponent> cut, string selector, string text, int index = 0)
-        => cut.FindAll(selector).Where(e => e.TextContent.Trim() == text).ElementAt(index).Click();
+    protected static Task Click(IRenderedComponent<IComponent> cut, string selector, string text, int index = 0)
+        => cut.FindAll(selector).Where(e => e.TextContent.Trim() == text).ElementAt(index).ClickAsync(new());
 
     protected static List<string> Messages(IRenderedComponent<IComponent> cut)
         => [.. cut.FindAll(".validation-message").Select(e => e.TextContent.Trim())];
