@@ -41,7 +41,7 @@ public class ContinuousFormCraftComponent<TModel> : FormCraftComponent<TModel> w
         Type ModelType = typeof(TModel);
         TModel Instance = new();
 
-        BuildNodes(ModelType, Instance, Nodes);
+        BuildNodes(ModelType, Instance, Nodes, new Stack<Type>([ModelType]));
 
         /////
 
@@ -129,12 +129,14 @@ public class ContinuousFormCraftComponent<TModel> : FormCraftComponent<TModel> w
 
     ////////////////////////////////////////////////////////////////////////
 
-    private static void BuildNodes(Type type, object instance, List<NodeInfo> nodes)
+    private static void BuildNodes(Type type, object instance, List<NodeInfo> nodes, Stack<Type> ancestry)
     {
-        // Recurses through every class-typed public property. A type that contains itself,
-        // directly or through a cycle, keeps creating instances with no depth limit.
+        // Recurses through every class-typed public property. A property whose type is already on
+        // the path (the type itself, or a cycle) is skipped, as are indexers, which need an index.
         foreach (PropertyInfo ThePropertyInfo in type.GetProperties(BindingFlags.Instance | BindingFlags.Public))
         {
+            if (ThePropertyInfo.GetIndexParameters().Length > 0 || ancestry.Contains(ThePropertyInfo.PropertyType)) continue;
+
             DisplayAttribute? TheDisplayAttribute = ThePropertyInfo.GetCustomAttribute<DisplayAttribute>();
 
             // A property is excluded only when AutoGenerateField is explicitly false. A missing
@@ -153,8 +155,9 @@ public class ContinuousFormCraftComponent<TModel> : FormCraftComponent<TModel> w
                 ThePropertyInfo.PropertyType != typeof(string))
             {
                 // When the property is null, a default instance is created so its sub-sections can
-                // still be listed. A type with no parameterless constructor throws here.
-                object? nestedInstance = ThePropertyInfo.GetValue(instance) ?? Activator.CreateInstance(ThePropertyInfo.PropertyType);
+                // still be listed. A type with no parameterless constructor, such as an array, stays null.
+                object? nestedInstance = ThePropertyInfo.GetValue(instance)
+                    ?? (ThePropertyInfo.PropertyType.GetConstructor(Type.EmptyTypes) is null ? null : Activator.CreateInstance(ThePropertyInfo.PropertyType));
                 string Key = Guid.NewGuid().ToString();
 
                 NodeInfo TheNodeInfo = new(Name, Key, null, nestedInstance, null, false);
@@ -163,7 +166,9 @@ public class ContinuousFormCraftComponent<TModel> : FormCraftComponent<TModel> w
 
                 if (nestedInstance != null)
                 {
-                    BuildNodes(ThePropertyInfo.PropertyType, nestedInstance, ChildList);
+                    ancestry.Push(ThePropertyInfo.PropertyType);
+                    BuildNodes(ThePropertyInfo.PropertyType, nestedInstance, ChildList, ancestry);
+                    ancestry.Pop();
                 }
 
                 bool HasSimpleProps = ThePropertyInfo.PropertyType.GetProperties(BindingFlags.Instance | BindingFlags.Public)

@@ -83,10 +83,9 @@ namespace Jalnovik.Blazor.DynamicForm
             var type = typeof(TModel);
 
             // Determine whether there are any sub nodes.
-            TModel rootInstance = new TModel();
-            // A fresh TModel, not Model, is walked here, so each node's Instance comes from this
-            // new object's property values, or from new instances where those are null, and not
-            // from the bound Model.
+            TModel rootInstance = Model;
+            // The bound Model is walked, so each node's Instance is that model's own section
+            // object, and edits made in a section's form reach the Model.
             BuildNodes(type, rootInstance, Nodes, DepthLevel);
 
             // Collect the displayed simple (non-complex) top-level properties.
@@ -342,7 +341,9 @@ namespace Jalnovik.Blazor.DynamicForm
                     if (prop.PropertyType.IsClass && prop.PropertyType != typeof(string))
                     {
                         // Get the property value if it exists, otherwise create a new instance
-                        var propValue = prop.GetValue(instance) ?? Activator.CreateInstance(prop.PropertyType);
+                        // where the type has a parameterless constructor (an array has none)
+                        var propValue = prop.GetValue(instance)
+                            ?? (prop.PropertyType.GetConstructor(Type.EmptyTypes) is null ? null : Activator.CreateInstance(prop.PropertyType));
 
                         var node = new NodeInfo(title, Guid.NewGuid().ToString(), displayAttr.Description, propValue, null);
 

@@ -73,7 +73,8 @@ public class InternalTreeDialog : ComponentBase
     protected async Task OnSelectedInternalAsync(string key)
     {
         // The callback runs before the dialog closes, so a failing handler leaves the dialog open.
-        await OnSelected.InvokeAsync(key).ConfigureAwait(false);
+        // Resumes on the renderer's dispatcher, which closing the dialog needs.
+        await OnSelected.InvokeAsync(key).ConfigureAwait(true);
         if (MudDialogInstance is not null)
         {
             MudDialogInstance.Close(DialogResult.Ok(key));

@@ -108,9 +108,8 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 		{
 			try
 			{
-				// Note the order here: the injected provider wins over the parameter, while the
-				// render paths prefer the parameter over the injected one.
-				var provider = InjectedConfigurationProvider ?? ConfigurationProvider ?? this.defaultProvider;
+				// The parameter wins over the injected provider, as in the render paths.
+				var provider = ConfigurationProvider ?? InjectedConfigurationProvider ?? this.defaultProvider;
 				if (provider != null)
 				{
 					var cfg = provider.GetConfiguration(typeof(TModel));
@@ -499,6 +498,9 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 				return;
 			}
 
+			// The key goes on a wrapping element: the fragment's own builder has no frame that can
+			// take one.
+			builder2.OpenElement(0, "div");
 			try
 			{
 				// Example: selected key "a" at version 3 gives key "a::3", so each selection
@@ -510,6 +512,7 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 			{
 			}
 			NestedFormRenderer.RenderSubtree(builder2, currentNode, ctx, visibleDepth: 0);
+			builder2.CloseElement();
 		};
 		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.NodeContent), (RenderFragment<FormNode>)frag);
 		builder.CloseComponent();

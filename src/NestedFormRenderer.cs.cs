@@ -37,9 +37,9 @@ internal sealed class NestedFormRenderer : ComponentBase
         if (Node == null) return;
 
         var node = Node;
-        // The node's snapshot replaces the shared configuration only for this render; when no
-        // snapshot is given the context's existing value is kept.
-        var ctx = Context with { sharedConfiguration = NodeModelSnapshot ?? Context.sharedConfiguration };
+        // The context, and with it the shared configuration, is used as given; the snapshot only
+        // feeds the EditContext below.
+        var ctx = Context;
         // Create a local EditContext: prefer the consumer-provided EditContext, otherwise
         // create one for the node's runtime snapshot or model.
         var editContext = EditContext ?? CreateEditContext(NodeModelSnapshot ?? node.Model);
@@ -347,8 +347,8 @@ internal sealed class NestedFormRenderer : ComponentBase
         }
 
         // Children are sorted by Order, ties broken by Title using ordinal comparison, so sibling
-        // order does not depend on culture or insertion order.
-        var ordered = node.Children
+        // order does not depend on culture or insertion order. A null Children list is a leaf.
+        var ordered = (node.Children ?? [])
             .OrderBy(c => c.Order)
             .ThenBy(c => c.Title, StringComparer.Ordinal)
             .ToList();
@@ -397,7 +397,7 @@ internal sealed class NestedFormRenderer : ComponentBase
         // then Title sort used for rendering.
         yield return node;
 
-        var orderedChildren = node.Children
+        var orderedChildren = (node.Children ?? [])
             .OrderBy(c => c.Order)
             .ThenBy(c => c.Title, StringComparer.Ordinal)
             .ToList();

@@ -151,7 +151,8 @@ internal sealed class NestedFormTreeBuilder
             return list;
         }
 
-        // properties with AutoGenerateField == false are skipped entirely
+        // properties with AutoGenerateField == false are skipped entirely, and so are indexers
+        // (a list's Item), which cannot be read without an index
         var propMeta = type
             .GetProperties(BindingFlags.Public | BindingFlags.Instance)
             .Select(p => new
@@ -159,7 +160,7 @@ internal sealed class NestedFormTreeBuilder
                 Prop = p,
                 Disp = p.GetCustomAttribute<DisplayAttribute>()
             })
-            .Where(x => x.Disp?.GetAutoGenerateField() != false)
+            .Where(x => x.Disp?.GetAutoGenerateField() != false && x.Prop.GetIndexParameters().Length == 0)
             .ToList();
         var gated = propMeta
             .Select(x => new

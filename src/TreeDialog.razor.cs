@@ -81,8 +81,9 @@ public class TreeDialog : ComponentBase
 
 	protected async Task OnSelectedInternalAsync(string key)
 	{
-		// Always notify the caller first so diagnostics are visible even if closing fails.
-		await this.OnSelected.InvokeAsync(key).ConfigureAwait(false);
+		// Always notify the caller first so diagnostics are visible even if closing fails. Resumes
+		// on the renderer's dispatcher, which closing the dialog needs.
+		await this.OnSelected.InvokeAsync(key).ConfigureAwait(true);
 
 		try
 		{

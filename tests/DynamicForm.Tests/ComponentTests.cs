@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using Bunit;
 using FormCraft;
 using Jalnovik.Blazor.DynamicForm;
@@ -12,6 +13,20 @@ public class ComponentTests : TestHost
     private readonly Person person = new();
     private Person? submitted;
     private string? pickedOnDispatcher;
+
+    /// <summary>A list, whose indexer needs an index; a null array, which has no parameterless constructor; a self-reference.</summary>
+    public class Household
+    {
+        [Display(Name = "Name")]
+        public string Name { get; set; } = string.Empty;
+
+        public List<Address> Addresses { get; set; } = [];
+
+        [Display(Name = "Previous")]
+        public Address[]? Previous { get; set; }
+
+        public Household? Parent { get; set; }
+    }
 
     private IFormConfiguration<Person> Configuration => Services.GetRequiredService<IFormConfigurationProvider>().GetConfiguration<Person>()!;
 
@@ -81,6 +96,20 @@ public class ComponentTests : TestHost
         Assert.Equal("Where letters go", cut.Find("h3 + p").TextContent);
         Assert.NotNull(Input(cut, "Street"));
         Assert.Throws<InvalidOperationException>(() => Input(cut, "Full name"));
+
+        // The section's form edits the bound model's own Address.
+        await Fill(cut, "Street", "Elm 2");
+        Assert.Equal("Elm 2", person.Address.Street);
+    }
+
+    [Fact]
+    public void ContinuousComponents_BuildTheTreeOverCollectionsArraysAndSelfReferences()
+    {
+        var cut = RenderHosted(Component<ContinuousFormCraftComponent<Household>>(("Model", new Household())));
+        Assert.Equal(["General", "Addresses", "Previous"], Texts(cut, ".mud-treeview-item-content"));
+
+        var cut2 = Render(Component<ContinuousFormCraftComponent2<Household>>(("Model", new Household())));
+        Assert.Equal(["General"], Texts(cut2, ".mud-treeview-item-content"));
     }
 
     [Fact]
@@ -148,6 +177,19 @@ public class ComponentTests : TestHost
         Assert.Equal(["Company"], Texts(cut, ".form-node-title"));
     }
 
+    [Fact]
+    public void Renderer_RendersALeafWithoutChildrenThroughTheContextsProvider()
+    {
+        // Children null is a leaf; the snapshot feeds the EditContext and leaves the provider in place.
+        var node = new FormNode("Root.Address", "Address", person.Address, 1, 0) { HasFields = true, Children = null };
+        var context = new NestedFormRenderer.RenderContext(Services.GetRequiredService<IFormConfigurationProvider>(), false, null, null, null, false, Typo.h3, 0);
+        var cut = RenderHosted(Component<NestedFormRenderer>(("Node", node), ("Context", context), ("NodeModelSnapshot", new Address())));
+
+        Assert.Equal(["Address"], Texts(cut, ".form-node-title"));
+        Assert.NotNull(Input(cut, "Street"));
+        Assert.Equal([node], NestedFormRenderer.GetSubtree(node));
+    }
+
     [Theory]
     [InlineData(typeof(TreeDialog))]
     [InlineData(typeof(InternalTreeDialog))]
@@ -156,7 +198,8 @@ public class ComponentTests : TestHost
         string? picked = null;
         var root = new NestedFormTreeBuilder().Build(new TreeBuilderTests.Root(), typeof(TreeBuilderTests.Root), 3);
         var cut = RenderHosted(_ => { });
-        var parameters = new DialogParameters { { "Nodes", root.TopLevelSections }, { "OnSelected", EventCallback.Factory.Create<string>(this, key => picked = key) } };
+        // The handler's task completes on a pool thread; the dialog must still close on the renderer's dispatcher.
+        var parameters = new DialogParameters { { "Nodes", root.TopLevelSections }, { "OnSelected", EventCallback.Factory.Create<string>(this, key => Task.Run(() => picked = key)) } };
         var dialog = await cut.InvokeAsync(() => Services.GetRequiredService<IDialogService>().ShowAsync(dialogType, string.Empty, parameters, new DialogOptions()));
 
         // Level 2 sections under Zeta are not listed.

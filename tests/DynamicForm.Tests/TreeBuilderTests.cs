@@ -61,6 +61,13 @@ public class TreeBuilderTests
     }
 
     [Fact]
+    public void Build_ListsACollectionWithoutReadingItsIndexer()
+    {
+        var root = new NestedFormTreeBuilder().Build(new ComponentTests.Household(), typeof(ComponentTests.Household), 3);
+        Assert.Equal(["Root.Fields", "Root.Addresses", "Root.Previous"], root.FlattenedNodes.Select(n => n.NodeKey));
+    }
+
+    [Fact]
     public void Build_ClampsDepth()
     {
         Assert.Empty(new NestedFormTreeBuilder().Build(new Root(), typeof(Root), -1).Children);
