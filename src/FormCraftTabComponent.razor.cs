@@ -120,7 +120,7 @@ public partial class FormCraftTabComponent<TModel> : ComponentBase where TModel 
     /// </summary>
     protected string GetValidationBadge()
     {
-        return IsFormComplete() ? "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M9 16.17L4.83 12l-1.42 1.41L9 19 21 7l-1.41-1.41z\"/>" : null;
+        return IsFormComplete() ? Icons.Material.Filled.Check : null;
     }
     public class FormCraftTabConfig
     {

@@ -171,7 +171,7 @@ internal sealed class SidebarLayoutComponent : GroupLayoutComponentBase
                             content.AddContent(lseq++, title);
                             content.CloseElement();
                             content.OpenComponent<MudIcon>(lseq++);
-                            content.AddAttribute(lseq++, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M7 10l5 5 5-5z\"/>");
+                            content.AddAttribute(lseq++, "Icon", Icons.Material.Filled.ArrowDropDown);
                             content.CloseComponent();
                             content.CloseElement();
                         };
