@@ -28,8 +28,7 @@ public sealed class DefaultFormConfigurationProvider : IFormConfigurationProvide
 	public IFormConfiguration<T> GetConfiguration<T>()
 		where T : new()
 	{
-		var raw = GetConfiguration(typeof(T));
-		return raw as IFormConfiguration<T>;
+		return GetConfiguration(typeof(T)) as IFormConfiguration<T>;
 	}
 
 	/// <summary>
@@ -76,8 +75,7 @@ public sealed class DefaultFormConfigurationProvider : IFormConfigurationProvide
 				return null;
 			}
 
-			var cfg = buildMethod.Invoke(fbWithAttributes, null);
-			return cfg;
+			return buildMethod.Invoke(fbWithAttributes, null);
 		}
 		catch
 		{

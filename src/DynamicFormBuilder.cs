@@ -44,18 +44,17 @@ namespace Jalnovik.Blazor.DynamicForm
 				formBuilder = formBuilder.ShowRequiredIndicator(true, "*");
 
 			// Add fields from the definition.
-			var fieldBuilder = formBuilder;
 			if (definition.Fields is not null && definition.Fields.Count > 0)
 			{
 				foreach (var field in definition.Fields)
 				{
 					// Fields are added in schema order. A field that cannot be mapped leaves the
 					// builder as it was and does not stop the loop.
-					fieldBuilder = AddFieldFromJson(fieldBuilder, field, logger);
+					formBuilder = AddFieldFromJson(formBuilder, field, logger);
 				}
 			}
 
-			var inner = fieldBuilder.Build();
+			var inner = formBuilder.Build();
 
 			// If there are grouping definitions, wrap with a grouped configuration describing FieldGroups.
 			if (definition.FieldGroups is not null && definition.FieldGroups.Count > 0)
@@ -438,7 +437,6 @@ namespace Jalnovik.Blazor.DynamicForm
 				return AddGenericField(builder, propertyName, propertyType, field, logger);
 			}
 
-			var lambda = CreateExpressionUntyped<TModel>(propertyName, propertyType);
 			var label = field.Label ?? field.Name;
 
 			// For bool.
@@ -511,9 +509,6 @@ namespace Jalnovik.Blazor.DynamicForm
 				return AddGenericField(builder, propertyName, propertyType, field, logger);
 			}
 
-			// Build expression.
-			var lambda = CreateExpressionUntyped<TModel>(field.Name, propertyType);
-
 			if (isString)
 			{
 				var expression = CreateExpression<string, TModel>(field.Name);
@@ -526,11 +521,10 @@ namespace Jalnovik.Blazor.DynamicForm
 						.Select(o => (o.Key, o.Value))
 						.ToArray();
 
-					var updatedBuilder = builder.AddDropdownField(
+					return builder.AddDropdownField(
 						expression,
 						field.Label ?? field.Name,
 						options);
-					return updatedBuilder;
 				}
 				catch (Exception ex)
 				{
@@ -640,17 +634,6 @@ namespace Jalnovik.Blazor.DynamicForm
 			var param = Expression.Parameter(typeof(TModel), "x");
 			var prop = Expression.Property(param, propertyName);
 			return Expression.Lambda<Func<TModel, TValue>>(prop, param);
-		}
-
-		private static LambdaExpression CreateExpressionUntyped<TModel>(string propertyName, Type propertyType)
-		{
-			var param = Expression.Parameter(typeof(TModel), "x");
-			var prop = Expression.Property(param, propertyName);
-
-			// Builds the delegate type Func<TModel, propertyType>, so the lambda's return type
-			// matches the property type exactly.
-			var delegateType = typeof(Func<,>).MakeGenericType(typeof(TModel), propertyType);
-			return Expression.Lambda(delegateType, prop, param);
 		}
 
 		private static (Type Type, bool IsNullable) UnwrapNullable(Type type)

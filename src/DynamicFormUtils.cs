@@ -30,8 +30,7 @@ public static class DynamicFormUtils
             // Enums are read either as camelCase names or as plain integers.
             options.Converters.Add(new JsonStringEnumConverter(JsonNamingPolicy.CamelCase, allowIntegerValues: true));
 
-            var param = JsonSerializer.Deserialize<DynamicFormSchema>(json, options);
-            return param;
+            return JsonSerializer.Deserialize<DynamicFormSchema>(json, options);
         }
         catch
         {
@@ -44,8 +43,7 @@ public static class DynamicFormUtils
 
             options.Converters.Add(new JsonStringEnumConverter(JsonNamingPolicy.CamelCase, allowIntegerValues: true));
 
-            var param = JsonSerializer.Deserialize<DynamicFormSchema>(json, options);
-            return param;
+            return JsonSerializer.Deserialize<DynamicFormSchema>(json, options);
         }
     }
 }

@@ -45,7 +45,7 @@ public class InternalTreeDialog : ComponentBase
         // Keying by node key lets Blazor match list items across renders when nodes are added or
         // reordered.
         builder.SetKey(node.NodeKey);
-        builder.AddAttribute(i++, "Class", $"px-6");
+        builder.AddAttribute(i++, "Class", "px-6");
         builder.AddAttribute(i++, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, _ => Select(node.NodeKey)));
         builder.AddAttribute(i++, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(0, node.Title)));
         builder.CloseComponent();

@@ -251,7 +251,7 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 			var provider = this.ConfigurationProvider ?? this.InjectedConfigurationProvider ?? defaultProvider;
 
 			var sharedCtx = new NestedFormRenderer.RenderContext(
-				sharedConfiguration: provider ?? null,
+				sharedConfiguration: provider,
 				showSubmitButton: this.ShowSubmitButton,
 				submitButtonText: this.SubmitButtonText,
 				submitButtonClass: this.SubmitButtonClass,
@@ -314,7 +314,7 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
         // Fallback: delegate-based renderer
 		var prov = this.ConfigurationProvider ?? this.InjectedConfigurationProvider ?? defaultProvider;
 		var ctxFallback = new NestedFormRenderer.RenderContext(
-			sharedConfiguration: prov ?? null,
+			sharedConfiguration: prov,
 			showSubmitButton: this.ShowSubmitButton,
 			submitButtonText: this.SubmitButtonText,
 			submitButtonClass: this.SubmitButtonClass,
@@ -345,15 +345,13 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 			return null;
 		}
 		var m = generic.MakeGenericMethod(targetModelType);
-		var result = m.Invoke(this, new object[] { node });
-		return result;
+		return m.Invoke(this, new object[] { node });
 	}
 
 	private object CreateTypedCallback<TNode>(FormNode node)
 	{
 		// The submitted child value is ignored; the handler always reports the root model.
-		var cb = EventCallback.Factory.Create<TNode>(this, _ => this.HandleChildValidSubmitAsync(node));
-		return cb;
+		return EventCallback.Factory.Create<TNode>(this, _ => this.HandleChildValidSubmitAsync(node));
 	}
 
 	/// <summary>
@@ -477,7 +475,7 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.HeadingTypo), this.HeadingTypo);
 		var provider = this.ConfigurationProvider ?? this.InjectedConfigurationProvider ?? this.defaultProvider;
 		var ctx = new NestedFormRenderer.RenderContext(
-			sharedConfiguration: provider ?? null,
+			sharedConfiguration: provider,
 			showSubmitButton: this.ShowSubmitButton,
 			submitButtonText: this.SubmitButtonText,
 			submitButtonClass: this.SubmitButtonClass,
@@ -514,7 +512,7 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 			NestedFormRenderer.RenderSubtree(builder2, currentNode, ctx, visibleDepth: 0);
 			builder2.CloseElement();
 		};
-		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.NodeContent), (RenderFragment<FormNode>)frag);
+		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.NodeContent), frag);
 		builder.CloseComponent();
 	}
 }

@@ -201,8 +201,7 @@ internal sealed class NestedFormTreeBuilder
             // matters if that check changes.
             if (candidateType.IsGenericType && candidateType.GetGenericTypeDefinition() == typeof(Nullable<>))
             {
-                var unwrapped = Nullable.GetUnderlyingType(candidateType);
-                candidateType = unwrapped!;
+                candidateType = Nullable.GetUnderlyingType(candidateType)!;
             }
 
             // cycle guard on type basis

@@ -176,7 +176,7 @@ internal sealed class SidebarLayoutComponent : GroupLayoutComponentBase
                             content.CloseElement();
                         };
 
-                        hidden.AddAttribute(hseq++, "ChildContent", (RenderFragment)label);
+                        hidden.AddAttribute(hseq++, "ChildContent", label);
                         hidden.CloseComponent();
                     }));
                     nav.CloseComponent();
