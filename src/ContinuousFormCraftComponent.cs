@@ -265,69 +265,69 @@ public class ContinuousFormCraftComponent<TModel> : FormCraftComponent<TModel> w
 
     ////////////////////////////////////////////////////////////////////////
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<MudGrid>(0);
-        __builder.AddComponentParameter(1, "Spacing", 3);
-        __builder.AddAttribute(2, "ChildContent", (RenderFragment)((__builder2) =>
+        builder.OpenComponent<MudGrid>(0);
+        builder.AddComponentParameter(1, "Spacing", 3);
+        builder.AddAttribute(2, "ChildContent", (RenderFragment)((grid) =>
         {
-            __builder2.OpenComponent<MudItem>(3);
-            __builder2.AddComponentParameter(4, "xs", 12);
-            __builder2.AddComponentParameter(5, "xxl", 2);
-            __builder2.AddComponentParameter(6, "xl", 2);
-            __builder2.AddComponentParameter(7, "lg", 3);
-            __builder2.AddComponentParameter(8, "md", 4);
-            __builder2.AddComponentParameter(9, "sm", 4);
-            __builder2.AddAttribute(10, "ChildContent", new RenderFragment(__builder3 =>
+            grid.OpenComponent<MudItem>(3);
+            grid.AddComponentParameter(4, "xs", 12);
+            grid.AddComponentParameter(5, "xxl", 2);
+            grid.AddComponentParameter(6, "xl", 2);
+            grid.AddComponentParameter(7, "lg", 3);
+            grid.AddComponentParameter(8, "md", 4);
+            grid.AddComponentParameter(9, "sm", 4);
+            grid.AddAttribute(10, "ChildContent", new RenderFragment(item =>
             {
-                __builder3.OpenComponent<MudTreeView<string>>(11);
-                __builder3.AddComponentParameter(12, "SelectionMode", SelectionMode.SingleSelection);
-                __builder3.AddComponentParameter(13, "ExpandOnDoubleClick", true);
+                item.OpenComponent<MudTreeView<string>>(11);
+                item.AddComponentParameter(12, "SelectionMode", SelectionMode.SingleSelection);
+                item.AddComponentParameter(13, "ExpandOnDoubleClick", true);
                 // AutoSelectParent is passed to MudTreeView along with single selection. How it
                 // affects the selection is decided by MudBlazor.
-                __builder3.AddComponentParameter(14, "AutoSelectParent", true);
-                __builder3.AddComponentParameter(15, "Hover", true);
-                __builder3.AddComponentParameter(16, "SelectedValue", SelectedNodeKey);
-                __builder3.AddComponentParameter(17, "SelectedValueChanged", EventCallback.Factory.Create<string>(this, value => SelectedNodeKey = value));
-                __builder3.AddAttribute(18, "ChildContent", (RenderFragment)((__builder4) =>
+                item.AddComponentParameter(14, "AutoSelectParent", true);
+                item.AddComponentParameter(15, "Hover", true);
+                item.AddComponentParameter(16, "SelectedValue", SelectedNodeKey);
+                item.AddComponentParameter(17, "SelectedValueChanged", EventCallback.Factory.Create<string>(this, value => SelectedNodeKey = value));
+                item.AddAttribute(18, "ChildContent", (RenderFragment)((tree) =>
                 {
                     // Reuses the fragment built once in OnInitialized, so the tree items are not
                     // rebuilt on every render.
-                    __builder4.AddContent(19, NodesFragment);
+                    tree.AddContent(19, NodesFragment);
                 }));
-                __builder3.CloseComponent();
+                item.CloseComponent();
             }));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(20, "\n    ");
-            __builder2.OpenComponent<MudItem>(21);
-            __builder2.AddComponentParameter(22, "xs", 12);
-            __builder2.AddComponentParameter(23, "xxl", 10);
-            __builder2.AddComponentParameter(24, "xl", 10);
-            __builder2.AddComponentParameter(25, "lg", 9);
-            __builder2.AddComponentParameter(26, "md", 8);
-            __builder2.AddComponentParameter(27, "sm", 8);
-            __builder2.AddAttribute(28, "ChildContent", (RenderFragment)((__builder3) =>
+            grid.CloseComponent();
+            grid.AddMarkupContent(20, "\n    ");
+            grid.OpenComponent<MudItem>(21);
+            grid.AddComponentParameter(22, "xs", 12);
+            grid.AddComponentParameter(23, "xxl", 10);
+            grid.AddComponentParameter(24, "xl", 10);
+            grid.AddComponentParameter(25, "lg", 9);
+            grid.AddComponentParameter(26, "md", 8);
+            grid.AddComponentParameter(27, "sm", 8);
+            grid.AddAttribute(28, "ChildContent", (RenderFragment)((item) =>
             {
                 // Renders the base FormCraftComponent as a child and forwards every parameter
                 // explicitly. Any base parameter left out here is silently not applied to the
                 // form.
-                __builder3.OpenComponent<FormCraftComponent<TModel>>(29);
-                __builder3.AddComponentParameter(30, "AfterForm", AfterForm);
-                __builder3.AddComponentParameter(31, "BeforeForm", BeforeForm);
-                __builder3.AddComponentParameter(32, "Configuration", Configuration);
-                __builder3.AddComponentParameter(33, "IsSubmitting", IsSubmitting);
-                __builder3.AddComponentParameter(34, "Model", Model);
-                __builder3.AddComponentParameter(35, "OnEditContextCreated", EventCallback.Factory.Create<EditContext>(this, OnEditContextCreated));
-                __builder3.AddComponentParameter(36, "OnFieldChanged", EventCallback.Factory.Create<(string FieldPath, object? Value)>(this, OnFieldChanged));
-                __builder3.AddComponentParameter(37, "OnValidSubmit", EventCallback.Factory.Create<TModel>(this, OnValidSubmit));
-                __builder3.AddComponentParameter(38, "ShowSubmitButton", ShowSubmitButton);
-                __builder3.AddComponentParameter(39, "SubmitButtonClass", SubmitButtonClass);
-                __builder3.AddComponentParameter(40, "SubmitButtonText", SubmitButtonText);
-                __builder3.AddComponentParameter(41, "SubmittingText", SubmittingText);
-                __builder3.CloseComponent();
+                item.OpenComponent<FormCraftComponent<TModel>>(29);
+                item.AddComponentParameter(30, "AfterForm", AfterForm);
+                item.AddComponentParameter(31, "BeforeForm", BeforeForm);
+                item.AddComponentParameter(32, "Configuration", Configuration);
+                item.AddComponentParameter(33, "IsSubmitting", IsSubmitting);
+                item.AddComponentParameter(34, "Model", Model);
+                item.AddComponentParameter(35, "OnEditContextCreated", EventCallback.Factory.Create<EditContext>(this, OnEditContextCreated));
+                item.AddComponentParameter(36, "OnFieldChanged", EventCallback.Factory.Create<(string FieldPath, object? Value)>(this, OnFieldChanged));
+                item.AddComponentParameter(37, "OnValidSubmit", EventCallback.Factory.Create<TModel>(this, OnValidSubmit));
+                item.AddComponentParameter(38, "ShowSubmitButton", ShowSubmitButton);
+                item.AddComponentParameter(39, "SubmitButtonClass", SubmitButtonClass);
+                item.AddComponentParameter(40, "SubmitButtonText", SubmitButtonText);
+                item.AddComponentParameter(41, "SubmittingText", SubmittingText);
+                item.CloseComponent();
             }));
-            __builder2.CloseComponent();
+            grid.CloseComponent();
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }

@@ -115,13 +115,13 @@ namespace Jalnovik.Blazor.DynamicForm
             }
         }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            ArgumentNullException.ThrowIfNull(__builder);
-            __builder.OpenComponent<MudGrid>(0);
-            __builder.AddAttribute(1, "Spacing", 3);
-            __builder.AddAttribute(2, "Class", "mt-3");
-            __builder.AddAttribute(3, "ChildContent",
+            ArgumentNullException.ThrowIfNull(builder);
+            builder.OpenComponent<MudGrid>(0);
+            builder.AddAttribute(1, "Spacing", 3);
+            builder.AddAttribute(2, "Class", "mt-3");
+            builder.AddAttribute(3, "ChildContent",
                 (RenderFragment)([RequiresDynamicCode("Calls RightColumn(RenderTreeBuilder)")] (grid) =>
                 {
                     grid.OpenComponent<MudItem>(0);
@@ -275,7 +275,7 @@ namespace Jalnovik.Blazor.DynamicForm
                     }));
                     grid.CloseComponent();
                 }));
-                __builder.CloseComponent();
+                builder.CloseComponent();
         }
 
         #region Helpers
@@ -304,7 +304,7 @@ namespace Jalnovik.Blazor.DynamicForm
 
         #endregion
 
-        #region Nested classes
+        #region Navigation tree
 
         private System.Threading.Tasks.Task OnSelectedKeyChangedAsync(string key)
         {
@@ -404,6 +404,6 @@ namespace Jalnovik.Blazor.DynamicForm
                 }
             };
         }
-        #endregion Nested classes
+        #endregion Navigation tree
     }
 }

@@ -274,9 +274,9 @@ internal abstract class GroupLayoutComponentBase : ComponentBase
                 return n.RootFieldsNode;
             }
 
-            if (FindNode(n.Children, key) is { } found2)
+            if (FindNode(n.Children, key) is { } found)
             {
-                return found2;
+                return found;
             }
         }
 
@@ -371,9 +371,9 @@ internal abstract class GroupLayoutComponentBase : ComponentBase
 
         // Stack enumeration yields the last pushed item first, i.e. the root, which gives
         // root-first order.
-        foreach (FormNode node2 in stack)
+        foreach (FormNode pathNode in stack)
         {
-            dst[i] = node2;
+            dst[i] = pathNode;
             i++;
         }
 

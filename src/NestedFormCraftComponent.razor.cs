@@ -489,7 +489,7 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 			logger: this.Logger,
 			"mb-8");
 
-		RenderFragment<FormNode> frag = (FormNode currentNode) => builder2 =>
+		RenderFragment<FormNode> frag = (FormNode currentNode) => contentBuilder =>
 		{
 			if (currentNode == null)
 			{
@@ -498,19 +498,19 @@ public class NestedFormCraftComponent<TModel> : ComponentBase
 
 			// The key goes on a wrapping element: the fragment's own builder has no frame that can
 			// take one.
-			builder2.OpenElement(0, "div");
+			contentBuilder.OpenElement(0, "div");
 			try
 			{
 				// Example: selected key "a" at version 3 gives key "a::3", so each selection
 				// change forces the content to be rebuilt rather than reused.
 				var seqKey = $"{this.currentSelectedNodeKey ?? currentNode.NodeKey}::{this.selectionVersion.ToString()}";
-				builder2.SetKey(seqKey);
+				contentBuilder.SetKey(seqKey);
 			}
 			catch
 			{
 			}
-			NestedFormRenderer.RenderSubtree(builder2, currentNode, ctx, visibleDepth: 0);
-			builder2.CloseElement();
+			NestedFormRenderer.RenderSubtree(contentBuilder, currentNode, ctx, visibleDepth: 0);
+			contentBuilder.CloseElement();
 		};
 		builder.AddAttribute(seq++, nameof(GroupLayoutComponentBase.NodeContent), frag);
 		builder.CloseComponent();
